@@ -170,7 +170,7 @@ namespace Melbelor.ZAF.Activity.UI
 
             // Subject-independent variables.
             foreach (NZCVlstSVariable variable in Experiment.GetVariablesSelectedForMeasurementType(
-                VariableType.SubjectIndependent, MeasurementType.ManualFrameByFrame))
+                VariableType.Subject, MeasurementType.VideoAnalysis))
             {
                 string strColumnName = variable.Name + "Column";
                 m_lstIVColumnNames.Add(strColumnName);

@@ -21,7 +21,7 @@ namespace Melbelor.ZAF.Activity.UI
         private NChart                                      m_chart;
         private NZCVsrcSVideoFileSource                    m_videoFileSource;
         private NStrokeStyle                                m_hairLineStrokeStyle;
-        private NZCActSActivityMeasurement1                m_measurement;
+        private NZCActSActivityMeasurement                m_measurement;
         #endregion
 
 
@@ -49,7 +49,7 @@ namespace Melbelor.ZAF.Activity.UI
         /// Manually set a (different) measurement.
         /// </summary>
         /// <param name="measurement">The measurement.</param>
-        public void SetMeasurement(NZCActSActivityMeasurement1 measurement)
+        public void SetMeasurement(NZCActSActivityMeasurement measurement)
         {
             m_measurement = measurement;
         }

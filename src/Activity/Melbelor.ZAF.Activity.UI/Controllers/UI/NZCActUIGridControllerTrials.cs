@@ -21,7 +21,7 @@ namespace Melbelor.ZAF.Activity.UI
     {
         #region Members
         private List<string>                                m_lstIVColumnNames              = new List<string>();
-        private Dictionary<NZCActSActivityTrial1, int>     m_mapTrialToRowIndex;
+        private Dictionary<NZCActSActivityTrial, int>     m_mapTrialToRowIndex;
 
         private Button                                      m_btnAddVideos;
         private Button                                      m_btnRemoveVideos;
@@ -55,7 +55,7 @@ namespace Melbelor.ZAF.Activity.UI
             m_btnRemoveVideos = btnRemoveVideos;
             m_btnRemoveVideos.Click += new EventHandler(m_btnRemoveVideos_Click);			
                         
-            m_mapTrialToRowIndex = new Dictionary<NZCActSActivityTrial1, int>();
+            m_mapTrialToRowIndex = new Dictionary<NZCActSActivityTrial, int>();
            
             this.Grid.CellContentClick    += new DataGridViewCellEventHandler(Grid_CellContentClick);
             this.Grid.SelectionChanged    += new EventHandler(Grid_SelectionChanged);
@@ -80,7 +80,7 @@ namespace Melbelor.ZAF.Activity.UI
             AddTextBoxColumn(NZCTxtStrings.Subjects, m_strSubjectsColumnName, true);
 
             // Each IV variable is a separate column. Column must be read-only.
-            foreach (NZCVlstSVariable1 variable in Experiment.GetVariablesSelectedForMeasurementType(VariableType.IndependentVariable, MeasurementType.Video))
+            foreach (NZCVlstSVariable variable in Experiment.GetVariablesSelectedForMeasurementType(VariableType.Subject, MeasurementType.VideoAnalysis))
             {
                 string columnName = variable.Name + "Column";
                 m_lstIVColumnNames.Add(columnName);
@@ -102,7 +102,7 @@ namespace Melbelor.ZAF.Activity.UI
             m_mapTrialToRowIndex.Clear();            
             Grid.Rows.Clear();
             
-            foreach (NZCActSActivityTrial1 trial in (Experiment as NZCActSActivityExperiment1).ActivityTrials)
+            foreach (NZCActSActivityTrial trial in (Experiment as NZCActSActivityExperiment).ActivityTrials)
             {
                 AddTrialToGrid(trial);
             }
@@ -145,16 +145,18 @@ namespace Melbelor.ZAF.Activity.UI
         {
             switch (e)
             {
-                case ApplicationEvent.NZEventAcquisitionPlaybackStarted:
-                case ApplicationEvent.NZEventAcquisitionPlaybackStopped:
+                case ApplicationEvent.ActionProgressAcquisitionModeChanged:
+                case ApplicationEvent.ActionProgressMeasurementCalculated:
                 {
                     UpdateButtonStates();
                     break;
                 }
 
-                case ApplicationEvent.NZEventMeasurementCreated:
-                case ApplicationEvent.NZEventMeasurementDeleted:
-                case ApplicationEvent.NZEventIVDefinitionChanged:
+                case ApplicationEvent.ItemsAdded:
+                case ApplicationEvent.ItemsRemoved:
+                case ApplicationEvent.MeasurementsAdded:
+                case ApplicationEvent.MeasurementsDeleted:
+                case ApplicationEvent.SubjectDependentVariableValuesChanged:
                 case ApplicationEvent.NZEventIVDefinitionLayoutChanged:
                 case ApplicationEvent.NZEventSubjectsLayoutChanged:
                 case ApplicationEvent.NZEventExperimentOpened:
@@ -166,10 +168,10 @@ namespace Melbelor.ZAF.Activity.UI
 
                 case ApplicationEvent.NZEventTrialAcquisitionStatusChanged:
                 {
-                    NZCBaseSEventHint<NZCBaseSSubjectBase1> subjectHint = hint as NZCBaseSEventHint<NZCBaseSSubjectBase1>;
-                    if (!(hint is NZCBaseSEventHint<NZCBaseSSubjectBase1>))
+                    NZCBaseSEventHint<NZCBaseSSubjectBase> subjectHint = hint as NZCBaseSEventHint<NZCBaseSSubjectBase>;
+                    if (!(hint is NZCBaseSEventHint<NZCBaseSSubjectBase>))
                         throw new ArgumentException("Invalid hint");
-                    NZCActSActivityTrial1 trial = (subjectHint.Data as NZCActSActivitySubject1).Trial;
+                    NZCActSActivityTrial trial = (subjectHint.Data as NZCActSActivitySubject).Trial;
                     
                     if (m_mapTrialToRowIndex.ContainsKey(trial))
                     {
@@ -178,12 +180,12 @@ namespace Melbelor.ZAF.Activity.UI
                     break;
                 }
             
-                case ApplicationEvent.NZEventMeasurementStartStopFramesChanged:
+                case ApplicationEvent.MeasurementChanged:
                 {
-                    NZCBaseSEventHint<NZCBaseSMeasurementBase1> measurementHint = hint as NZCBaseSEventHint<NZCBaseSMeasurementBase1>;
-                    if (!(hint is NZCBaseSEventHint<NZCBaseSMeasurementBase1>))
+                    NZCBaseSEventHint<NZCBaseSMeasurementBase> measurementHint = hint as NZCBaseSEventHint<NZCBaseSMeasurementBase>;
+                    if (!(hint is NZCBaseSEventHint<NZCBaseSMeasurementBase>))
                         throw new ArgumentException("Invalid hint");
-                    NZCActSActivityTrial1 trial = (measurementHint.Data as NZCActSActivityMeasurement1).Subject.Trial;
+                    NZCActSActivityTrial trial = (measurementHint.Data as NZCActSActivityMeasurement).Subject.Trial;
 
                     if (m_mapTrialToRowIndex.ContainsKey(trial))
                     {
@@ -192,7 +194,7 @@ namespace Melbelor.ZAF.Activity.UI
                     break;
                 }
 
-                case ApplicationEvent.NZEventActiveTrialSelected:
+                case ApplicationEvent.ActivityTrialSelected:
                 {
                     SetActiveTrialCheck();
                     break;
@@ -219,7 +221,7 @@ namespace Melbelor.ZAF.Activity.UI
         /// Adds the trial info to the grid.
         /// </summary>
         /// <param name="trial">The trial to show info for.</param>
-        private void AddTrialToGrid(NZCActSActivityTrial1 trial)
+        private void AddTrialToGrid(NZCActSActivityTrial trial)
         {
             int rowIndex = Grid.Rows.Add();
             m_mapTrialToRowIndex.Add(trial, rowIndex);
@@ -230,7 +232,7 @@ namespace Melbelor.ZAF.Activity.UI
         /// Updates the trial values in the grid.
         /// </summary>
         /// <param name="trial">The trial.</param>
-        private void UpdateTrialValuesInGrid(NZCActSActivityTrial1 trial)
+        private void UpdateTrialValuesInGrid(NZCActSActivityTrial trial)
         {
             int rowIndex = m_mapTrialToRowIndex[trial];
             Grid.Rows[rowIndex].Tag = trial;
@@ -255,7 +257,7 @@ namespace Melbelor.ZAF.Activity.UI
         /// Translates the trial acquisition status to a text and a color and sets it in the grid.
         /// </summary>
         /// <param name="trial">The trial.</param>
-        private void SetAcquisitionStatusValue(NZCActSActivityTrial1 trial)
+        private void SetAcquisitionStatusValue(NZCActSActivityTrial trial)
         {
             int rowIndex = m_mapTrialToRowIndex[trial];
             DataGridViewCell cell = Grid.Rows[rowIndex].Cells[m_strStatusColumnName];
@@ -309,12 +311,12 @@ namespace Melbelor.ZAF.Activity.UI
         /// Set the independent variable values for the specified trial.
         /// </summary>
         /// <param name="trial">The trial to set the IV values for.</param>
-        private void SetIVValues(NZCActSActivityTrial1 trial)
+        private void SetIVValues(NZCActSActivityTrial trial)
         {
             int rowIndex = m_mapTrialToRowIndex[trial];
             foreach(string columnName in m_lstIVColumnNames)
             {
-                NZCVlstSVariable1 variable = Grid.Columns[columnName].Tag as NZCVlstSVariable1;
+                NZCVlstSVariable variable = Grid.Columns[columnName].Tag as NZCVlstSVariable;
                 Grid.Rows[rowIndex].Cells[columnName].Value =  trial.GetIVValuesString(variable.ID);
             }            	                              
         }
@@ -324,11 +326,11 @@ namespace Melbelor.ZAF.Activity.UI
         /// </summary>
         private void SetActiveTrialCheck()
         {
-            if ((Experiment as NZCActSActivityExperiment1).HasActiveActivityTrial == true)
+            if ((Experiment as NZCActSActivityExperiment).HasActiveActivityTrial == true)
             {
                 Grid.ClearSelection();
 
-                int activeRowIndex = m_mapTrialToRowIndex[(Experiment as NZCActSActivityExperiment1).ActiveActivityTrial];
+                int activeRowIndex = m_mapTrialToRowIndex[(Experiment as NZCActSActivityExperiment).ActiveActivityTrial];
                 foreach (DataGridViewRow row in Grid.Rows)
                 {
                     // The row of the active trial gets the active trial color, all other rows get the default colors.
@@ -366,7 +368,7 @@ namespace Melbelor.ZAF.Activity.UI
             dlg.Filter = NZCTxtStrings.FilterVideoFiles;
 
             // If the directory is available, initialize to the last used directory.
-            string lastUsedMediaFolder = Experiment.GetLastUsedMediaFolderForMeasurementType(MeasurementType.Video);
+            string lastUsedMediaFolder = Experiment.GetLastUsedMediaFolderForMeasurementType(MeasurementType.VideoAnalysis);
             if (!String.IsNullOrEmpty(lastUsedMediaFolder) && Directory.Exists(lastUsedMediaFolder))
             {
                 dlg.InitialDirectory = lastUsedMediaFolder;
@@ -374,17 +376,17 @@ namespace Melbelor.ZAF.Activity.UI
 
             if (dlg.ShowDialog() == DialogResult.OK)
             {
-                NZCActSActivityTrial1 firstTrialAdded = null;
+                NZCActSActivityTrial firstTrialAdded = null;
                 Cursor.Current = Cursors.WaitCursor;
 
                 foreach (string fileName in dlg.FileNames)
                 {
-                    NZCActSActivityTrial1 actTrial = (Experiment as NZCActSActivityExperiment1).AddActivityTrial(fileName);
+                    NZCActSActivityTrial actTrial = (Experiment as NZCActSActivityExperiment).AddActivityTrial(fileName);
                     if (firstTrialAdded == null)
                     {
                         firstTrialAdded = actTrial;
                         // Register the video folder as the last used folder for this measurement type.
-                        Experiment.SetMeasurementTypeLastUsedMediaFolder(MeasurementType.Video, Path.GetDirectoryName(fileName));
+                        Experiment.SetMeasurementTypeLastUsedMediaFolder(MeasurementType.VideoAnalysis, Path.GetDirectoryName(fileName));
                     }
                 }
                 
@@ -406,10 +408,10 @@ namespace Melbelor.ZAF.Activity.UI
         /// </summary>
         private void OnRemoveVideos()
         {
-            List<NZCActSActivityTrial1> selectedTrials = new List<NZCActSActivityTrial1>();
+            List<NZCActSActivityTrial> selectedTrials = new List<NZCActSActivityTrial>();
             foreach (DataGridViewRow selectedRow in this.Grid.SelectedRows)
             {
-                selectedTrials.Add(selectedRow.Tag as NZCActSActivityTrial1);
+                selectedTrials.Add(selectedRow.Tag as NZCActSActivityTrial);
             }
             
             // Prepare the warning message.
@@ -427,7 +429,7 @@ namespace Melbelor.ZAF.Activity.UI
 
             if (answer == DialogResult.Yes)
 		   {
-                (Experiment as NZCActSActivityExperiment1).RemoveActivityTrials(selectedTrials);
+                (Experiment as NZCActSActivityExperiment).RemoveActivityTrials(selectedTrials);
 		   }
         }
         
@@ -465,9 +467,9 @@ namespace Melbelor.ZAF.Activity.UI
                 e.ColumnIndex == this.Grid.Columns[m_strSelectionColumnName].Index && 
                 !MainInterface.IsAcquisitionStarted)
             {
-                NZCActSActivityTrial1 trial = this.Grid.Rows[e.RowIndex].Tag as NZCActSActivityTrial1;
+                NZCActSActivityTrial trial = this.Grid.Rows[e.RowIndex].Tag as NZCActSActivityTrial;
                
-                (Experiment as NZCActSActivityExperiment1).SelectActiveActivityTrial(trial);
+                (Experiment as NZCActSActivityExperiment).SelectActiveActivityTrial(trial);
             }
         }
 

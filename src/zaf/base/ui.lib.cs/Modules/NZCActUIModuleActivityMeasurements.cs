@@ -96,6 +96,30 @@ namespace Melbelor.ZAF.Activity.UI
 		#endregion Designer Fields
 
 		/// <summary>
+		/// Creates the module: its grids, its processor and its handlers of the shape control's events
+		/// </summary>
+		/// <param name="mainInterface">the main window's services</param>
+		public NZCActUIModuleActivityMeasurements( NZIBaseUIMainInterface mainInterface ) : base(mainInterface)
+		{
+			InitializeComponent();
+
+			m_trialsGridController = new NZCActUIGridControllerTrials(trialsDataGridView, btnAddVideos, btnRemoveVideos, mainInterface);
+			m_measurementsGridController = new NZCActUIGridControllerMeasurements(measurementsDataGridView, mainInterface, this);
+
+			m_processor = new NZCActSActivityMeasurementProcessor();
+			m_processor.Finished += m_processor_Finished;
+			m_qTrialsToBeProcessed = new Queue<NZCActSActivityTrial>();
+			m_lstTrialsToBeProcessed = new List<NZCActSActivityTrial>();
+
+			ctrlVideoShapeDefinition.ShapeColor = Experiment.ActivitySettings.ShapeColor;
+			ctrlVideoShapeDefinition.ShapeCreated += ctrlVideoShapeDefinition_ShapeCreated;
+			ctrlVideoShapeDefinition.ShapeModified += ctrlVideoShapeDefinition_ShapeModified;
+			ctrlVideoShapeDefinition.ShapeDuplicated += ctrlVideoShapeDefinition_ShapeDuplicated;
+			ctrlVideoShapeDefinition.IsShapeVisible += ctrlVideoShapeDefinition_IsShapeVisible;
+			ctrlVideoShapeDefinition.ShapeColorSelected += ctrlVideoShapeDefinition_ShapeColorSelected;
+		}
+
+		/// <summary>
 		/// Called when this module is opened
 		/// </summary>
 		public override void OnModuleOpen()
@@ -362,7 +386,7 @@ namespace Melbelor.ZAF.Activity.UI
 					{
 						foreach ( NZCActSActivityMeasurement measurement in subject.Measurements )
 						{
-							if ( measurement.AcquisitionStatus == MeasurementAcquisitionStatus.Acquired )
+							if ( measurement.AcquisitionStatus == MeasurementAcquisitionStatus.Complete )
 							{
 								measurement.CalculateResults(Experiment.ActivitySettings.ActivityOnsetThreshold, Experiment.ActivitySettings.ActivityOffsetThreshold, Experiment.ActivitySettings.MinimimumInterPeaksInterval, Experiment.ActivitySettings.MinimumPeakDuration);
 
@@ -376,7 +400,7 @@ namespace Melbelor.ZAF.Activity.UI
 			{
 				foreach ( NZCActSActivitySubject subject in Experiment.ActiveActivityTrial.Subjects )
 					foreach ( NZCActSActivityMeasurement measurement in subject.Measurements )
-						if ( measurement.AcquisitionStatus == MeasurementAcquisitionStatus.Acquired )
+						if ( measurement.AcquisitionStatus == MeasurementAcquisitionStatus.Complete )
 							measurement.CalculateResults(Experiment.ActivitySettings.ActivityOnsetThreshold, Experiment.ActivitySettings.ActivityOffsetThreshold, Experiment.ActivitySettings.MinimimumInterPeaksInterval, Experiment.ActivitySettings.MinimumPeakDuration);
 			}
 		}
@@ -526,7 +550,7 @@ namespace Melbelor.ZAF.Activity.UI
 
 			foreach ( NZCActSActivityTrial trial in Experiment.ActivityTrials )
 				if ( trial.MediaFilePresent )
-					if ( trial.AcquisitionStatus == AcquisitionStatus.Scheduled || trial.AcquisitionStatus == AcquisitionStatus.Acquired )
+					if ( trial.AcquisitionStatus == AcquisitionStatus.NotAcquired || trial.AcquisitionStatus == AcquisitionStatus.PartiallyAcquired )
 					{
 						m_qTrialsToBeProcessed.Enqueue(trial);
 						m_lstTrialsToBeProcessed.Add(trial);
@@ -575,7 +599,7 @@ namespace Melbelor.ZAF.Activity.UI
 			{
 				foreach ( NZCActSActivityMeasurement measurement in subject.Measurements )
 				{
-					if ( measurement.AcquisitionStatus == MeasurementAcquisitionStatus.Scheduled )
+					if ( measurement.AcquisitionStatus == MeasurementAcquisitionStatus.Next )
 					{
 						lstMeasurements.Add(measurement);
 					}
@@ -600,6 +624,7 @@ namespace Melbelor.ZAF.Activity.UI
 		{
 			if ( MainInterface.IsAcquisitionStarted )
 			{
+				m_qTrialsToBeProcessed.Clear();
 				m_processor.CancelProcessing();
 				PerformPostProcessingActions();
 			}
@@ -657,7 +682,7 @@ namespace Melbelor.ZAF.Activity.UI
 			int iMissingFrames = 0;
 
 			foreach ( NZCActSActivityTrial trial in m_lstTrialsToBeProcessed )
-				if ( trial.AcquisitionStatus == AcquisitionStatus.CaptureError )
+				if ( trial.AcquisitionStatus == AcquisitionStatus.VideoError )
 					iMissingFrames++;
 
 			if ( iMissingFrames > 0 )
@@ -877,14 +902,14 @@ namespace Melbelor.ZAF.Activity.UI
 			btnDetectEmbryos.Enabled = Experiment.HasActiveActivityTrial && Experiment.ActiveActivityTrial.MediaFilePresent
 				&& !MainInterface.IsAcquisitionStarted;
 			btnAcquire.Enabled = Experiment.HasActiveActivityTrial && Experiment.ActiveActivityTrial.MediaFilePresent
-				&& (	  Experiment.ActiveActivityTrial.AcquisitionStatus == AcquisitionStatus.Scheduled 
-					   || Experiment.ActiveActivityTrial.AcquisitionStatus == AcquisitionStatus.Acquired)
+				&& (	  Experiment.ActiveActivityTrial.AcquisitionStatus == AcquisitionStatus.NotAcquired 
+					   || Experiment.ActiveActivityTrial.AcquisitionStatus == AcquisitionStatus.PartiallyAcquired)
 				&& !MainInterface.IsAcquisitionStarted;
 			btnAcquireAll.Enabled = Experiment.AreThereTrialsToBeAcquiredForMeasurement(MeasurementType.VideoAnalysis) && !MainInterface.IsAcquisitionStarted;
 			btnActivitySettings.Enabled = Experiment.HasActiveActivityTrial &&
 													 Experiment.ActiveActivityTrial.MediaFilePresent &&
-													 ( Experiment.ActiveActivityTrial.AcquisitionStatus == AcquisitionStatus.Ready
-														|| Experiment.ActiveActivityTrial.AcquisitionStatus == AcquisitionStatus.Acquired )
+													 ( Experiment.ActiveActivityTrial.AcquisitionStatus == AcquisitionStatus.AcquisitionCompleted
+														|| Experiment.ActiveActivityTrial.AcquisitionStatus == AcquisitionStatus.PartiallyAcquired )
 													 && !MainInterface.IsAcquisitionStarted;
 
 
