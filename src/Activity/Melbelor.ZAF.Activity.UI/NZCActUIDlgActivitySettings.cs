@@ -33,7 +33,7 @@ namespace Melbelor.ZAF.Activity.UI
 		private ComboBox m_cboMeasurement = new ComboBox() { DropDownStyle = ComboBoxStyle.DropDownList, Width = 250 };
 		private NChartControl m_chartControl = new NChartControl() { Size = new Size(500, 200) };
 		private NZCActUIActivityPlotHairlineAndBurstsPaintCallback m_paintCallback;
-		private TrackBar m_trbFrame = new TrackBar() { TickStyle = TickStyle.None, Dock = DockStyle.Fill };
+		private TrackBar m_trbFrame = new TrackBar() { TickStyle = TickStyle.None, Anchor = AnchorStyles.Left | AnchorStyles.Right };
 
 		#endregion Private
 
@@ -56,9 +56,7 @@ namespace Melbelor.ZAF.Activity.UI
 			m_nudInterval = AddNumericBox(tbl, NZCTxtStrings.MinimumInterPeakInterval, 10000, 1, settings.MinimimumInterPeaksInterval);
 			m_nudDuration = AddNumericBox(tbl, NZCTxtStrings.MinimumPeakDuration, 10000, 1, settings.MinimumPeakDuration);
 			NZCBaseUIDlgAddSubjects.AddRow(tbl, NZCTxtStrings.Measurement, m_cboMeasurement);
-			NZCBaseUIDlgAddSubjects.AddRow(tbl, null, m_chartControl);
-			NZCBaseUIDlgAddSubjects.AddRow(tbl, null, m_trbFrame);
-			NZCBaseUIDlgAddSubjects.InitDialog(this, NZCTxtStrings.ActivitySettings, tbl);
+			NZCBaseUIDlgAddSubjects.InitDialog(this, NZCTxtStrings.ActivitySettings, tbl, m_chartControl, m_trbFrame);
 
 			m_cboMeasurement.Items.AddRange(m_lstMeasurements.Select(m => m.Subject.Name + " - " + m.Name).ToArray());
 			m_cboMeasurement.SelectedIndexChanged += cboMeasurement_SelectedIndexChanged;

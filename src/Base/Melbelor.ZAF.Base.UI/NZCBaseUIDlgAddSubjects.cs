@@ -26,8 +26,7 @@ namespace Melbelor.ZAF.Base.UI
 			NZCVlstUIDlgSelectValuesForMultipleVariables.AddValueBoxes(m_tbl, lstVariables, null);
 			m_chkDrawTemplateShapes.Checked = bDrawTemplateShapes;
 			m_chkDrawTemplateShapes.Visible = bShowDrawTemplateShapes;
-			AddRow(m_tbl, null, m_chkDrawTemplateShapes);
-			InitDialog(this, NZCTxtStrings.AddSubjects, m_tbl);
+			InitDialog(this, NZCTxtStrings.AddSubjects, m_tbl, m_chkDrawTemplateShapes);
 		}
 
 		/// <summary>
@@ -57,28 +56,27 @@ namespace Melbelor.ZAF.Base.UI
 		#region Dialog layout
 
 		/// <summary>
-		/// Adds a row to the two-column table: the label and the control, or the control across both columns when strLabel is null
+		/// Adds a row with the label and the control to the two-column table
 		/// </summary>
 		public static void AddRow( TableLayoutPanel tbl, string strLabel, Control ctrl )
 		{
-			if ( strLabel != null )
-				tbl.Controls.Add(new Label() { Text = strLabel, AutoSize = true, Anchor = AnchorStyles.Left });
+			tbl.Controls.Add(new Label() { Text = strLabel, AutoSize = true, Anchor = AnchorStyles.Left });
 			tbl.Controls.Add(ctrl);
-			tbl.SetColumnSpan(ctrl, strLabel == null ? 2 : 1);
 		}
 
 		/// <summary>
-		/// Makes the form a fixed dialog showing the two-column table with OK and Cancel buttons below
+		/// Makes the form a fixed dialog showing the controls one below the other, then OK and Cancel buttons
 		/// </summary>
-		public static void InitDialog( Form dlg, string strTitle, TableLayoutPanel tbl )
+		public static void InitDialog( Form dlg, string strTitle, params Control[] actrls )
 		{
 			Button btnOK = new Button() { Text = NZCTxtStrings.OK, DialogResult = DialogResult.OK };
 			Button btnCancel = new Button() { Text = NZCTxtStrings.Cancel, DialogResult = DialogResult.Cancel };
 			FlowLayoutPanel pnlButtons = new FlowLayoutPanel() { AutoSize = true, Anchor = AnchorStyles.Right };
 			pnlButtons.Controls.AddRange(new Control[] { btnOK, btnCancel });
-			AddRow(tbl, null, pnlButtons);
-			tbl.Padding = new Padding(8);
-			dlg.Controls.Add(tbl);
+			FlowLayoutPanel pnlDialog = new FlowLayoutPanel() { FlowDirection = FlowDirection.TopDown, AutoSize = true, Padding = new Padding(8) };
+			pnlDialog.Controls.AddRange(actrls);
+			pnlDialog.Controls.Add(pnlButtons);
+			dlg.Controls.Add(pnlDialog);
 			dlg.Text = strTitle;
 			dlg.FormBorderStyle = FormBorderStyle.FixedDialog;
 			dlg.StartPosition = FormStartPosition.CenterParent;

@@ -63,9 +63,11 @@ namespace Melbelor.ZAF.ImageProcessing
 						v[ y * w + x ]++;
 				}
 
+			// peaks must stand out from the average vote by what the smallest circle could bring
+			int iMinVotes = m_iMinRadius + arrEdges.Length * 2 * ( m_iMaxRadius - m_iMinRadius ) / v.Length;
 			List<Point> lstPeaks = new List<Point>();
 			for ( int i = w + 1; i < v.Length - w - 1; i++ )
-				if ( v[ i ] >= m_iMinRadius && v[ i ] >= v[ i - 1 ] && v[ i ] > v[ i + 1 ] && v[ i ] >= v[ i - w ] && v[ i ] > v[ i + w ] )
+				if ( v[ i ] >= iMinVotes && v[ i ] >= v[ i - 1 ] && v[ i ] > v[ i + 1 ] && v[ i ] >= v[ i - w ] && v[ i ] > v[ i + w ] )
 					lstPeaks.Add(new Point(i % w, i / w));
 			lstPeaks.Sort(( a, b ) => v[ b.Y * w + b.X ].CompareTo(v[ a.Y * w + a.X ]));
 

@@ -40,7 +40,7 @@ namespace Melbelor.ZAF.VariableList.UI
 		{
 			foreach ( NZCVlstSVariable variable in lstVariables )
 			{
-				ComboBox cbo = new ComboBox() { DropDownStyle = ComboBoxStyle.DropDownList, Tag = variable.ID };
+				ComboBox cbo = new ComboBox() { DropDownStyle = ComboBoxStyle.DropDownList, Width = 200, Tag = variable.ID };
 				cbo.Items.AddRange(variable.PredefinedValueStrings.ToArray());
 				cbo.SelectedItem = lstOldValues?.Find(v => v.Item1 == variable.ID)?.Item2;
 				NZCBaseUIDlgAddSubjects.AddRow(tbl, variable.Name, cbo);
