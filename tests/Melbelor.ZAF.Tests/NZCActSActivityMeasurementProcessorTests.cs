@@ -67,6 +67,8 @@ namespace Melbelor.ZAF.Tests
 
 			Assert.Equal(MeasurementAcquisitionStatus.Complete, moving.AcquisitionStatus);
 			Assert.Equal(25, moving.ActivityValues.Count);
+			// frame 5: the box moved 3 pixels, 48 of the ellipse's ~1208 pixels turned black or white (grey ~254)
+			Assert.InRange(moving.ActivityValues[ 0 ], 9.9, 10.3);
 			Assert.All(moving.ActivityValues, v => Assert.True(v > 3));
 			Assert.True(moving.BurstCount > 0);
 			Assert.Equal(MeasurementAcquisitionStatus.Complete, still.AcquisitionStatus);

@@ -64,7 +64,7 @@ namespace Melbelor.ZAF.ImageProcessing
 				}
 
 			// peaks must stand out from the average vote by what the smallest circle could bring
-			int iMinVotes = m_iMinRadius + arrEdges.Length * 2 * ( m_iMaxRadius - m_iMinRadius ) / v.Length;
+			int iMinVotes = m_iMinRadius / 2 + arrEdges.Length * 2 * ( m_iMaxRadius - m_iMinRadius ) / v.Length;
 			List<Point> lstPeaks = new List<Point>();
 			for ( int i = w + 1; i < v.Length - w - 1; i++ )
 				if ( v[ i ] >= iMinVotes && v[ i ] >= v[ i - 1 ] && v[ i ] > v[ i + 1 ] && v[ i ] >= v[ i - w ] && v[ i ] > v[ i + w ] )
@@ -132,7 +132,7 @@ namespace Melbelor.ZAF.ImageProcessing
 
 			int n = g.Length - 2 * w - 2;
 			double dMean = dSum / n;
-			double dThreshold = dMean + 1 * Math.Sqrt(dSumSquares / n - dMean * dMean);
+			double dThreshold = dMean + 1.5 * Math.Sqrt(dSumSquares / n - dMean * dMean);
 
 			List<Point> lstEdges = new List<Point>();
 			for ( int i = w + 1; i < g.Length - w - 1; i++ )
