@@ -25,8 +25,8 @@ namespace Melbelor.ZAF.Tests
 			Directory.CreateDirectory(m_strFolder);
 			string strVideo = Path.Combine(m_strFolder, "v.avi");
 			// 30 frames at 10 fps, 64x48, lossless: a white box moves 3 pixels a frame in the left half, a grey box stays in the right half
-			Process.Start(new ProcessStartInfo("ffmpeg", "-v error -nostdin -f lavfi -i \"color=black:size=64x48:rate=10," +
-				"drawbox=x=44:y=20:w=8:h=8:color=gray:t=fill[b];color=white:size=8x8:rate=10[w];[b][w]overlay=x='6+3*abs(mod(n\\,8)-4)':y=20\"" +
+			Process.Start(new ProcessStartInfo("ffmpeg", "-v error -nostdin -f lavfi -i \"color=black:size=64x48:rate=10,format=rgb24," +
+				"drawbox=x=44:y=20:w=8:h=8:color=gray:t=fill[b];color=white:size=8x8:rate=10,format=rgb24[w];[b][w]overlay=x='6+3*abs(mod(n\\,8)-4)':y=20:format=rgb\"" +
 				" -t 3 -c:v ffv1 -pix_fmt bgr0 \"" + strVideo + "\"") { UseShellExecute = false }).WaitForExit();
 			m_experiment = new NZCActSActivityExperiment() { FilePath = Path.Combine(m_strFolder, "e.xml") };
 			m_trial = m_experiment.AddActivityTrial(strVideo);
@@ -67,9 +67,8 @@ namespace Melbelor.ZAF.Tests
 
 			Assert.Equal(MeasurementAcquisitionStatus.Complete, moving.AcquisitionStatus);
 			Assert.Equal(25, moving.ActivityValues.Count);
-			// frame 5: the box moved 3 pixels, 48 of the ellipse's ~1208 pixels turned black or white (grey ~254)
-			Assert.InRange(moving.ActivityValues[ 0 ], 9.9, 10.3);
-			Assert.All(moving.ActivityValues, v => Assert.True(v > 3));
+			// each frame 48 of the ellipse's ~1208 pixels turn black or white
+			Assert.All(moving.ActivityValues, v => Assert.InRange(v, 9.9, 10.3));
 			Assert.True(moving.BurstCount > 0);
 			Assert.Equal(MeasurementAcquisitionStatus.Complete, still.AcquisitionStatus);
 			Assert.Equal(Enumerable.Repeat(0.0, 18), still.ActivityValues);

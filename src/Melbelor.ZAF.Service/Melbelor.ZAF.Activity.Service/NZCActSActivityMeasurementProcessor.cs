@@ -46,11 +46,10 @@ namespace Melbelor.ZAF.Activity.Service
 		{
 			m_cancellation = new CancellationTokenSource();
 			CancellationToken token = m_cancellation.Token;
-			List<NZCActSActivityMeasurement> lst = lstMeasurements.Cast<NZCActSActivityMeasurement>().ToList();
 			new Thread(() =>
 			{
-				if ( lst.Count > 0 )
-					Process(lst, token);
+				if ( lstMeasurements.Count > 0 )
+					Process(lstMeasurements.Cast<NZCActSActivityMeasurement>().ToList(), token);
 				Finished?.Invoke(this, EventArgs.Empty);
 			}) { IsBackground = true }.Start();
 		}
@@ -93,7 +92,6 @@ namespace Melbelor.ZAF.Activity.Service
 			{
 				if ( !source.MoveToFrame(lFrame) )
 				{
-					// later frames are missing too
 					foreach ( NZCActSActivityMeasurement measurement in lstMeasurements.Where(m => m.StopFrame >= lFrame) )
 						measurement.AcquisitionStatus = MeasurementAcquisitionStatus.ErrorMissingFrames;
 					break;
@@ -121,17 +119,15 @@ namespace Melbelor.ZAF.Activity.Service
 				trial.SaveMeasurementData(trial.Experiment.GetTrialMeasurementDataFolder(MeasurementType.VideoAnalysis));
 		}
 
-		/// <summary>
-		/// The byte offsets, in a frame of 3 bytes per pixel without row padding, of the pixels whose centre lies in the ellipse
-		/// </summary>
-		private static int[] CreateMask( Rectangle rcBounds, int iWidth, int iHeight )
+		// offsets of the pixels whose centre is in the ellipse, in a frame of 3 bytes a pixel without padding
+		private static int[] CreateMask( Rectangle rc, int iWidth, int iHeight )
 		{
 			List<int> lstOffsets = new List<int>();
-			double dRx = rcBounds.Width / 2.0, dRy = rcBounds.Height / 2.0;
-			for ( int y = Math.Max(0, rcBounds.Top); y < Math.Min(iHeight, rcBounds.Bottom); y++ )
-				for ( int x = Math.Max(0, rcBounds.Left); x < Math.Min(iWidth, rcBounds.Right); x++ )
+			double dRx = rc.Width / 2.0, dRy = rc.Height / 2.0;
+			for ( int y = Math.Max(0, rc.Top); y < Math.Min(iHeight, rc.Bottom); y++ )
+				for ( int x = Math.Max(0, rc.Left); x < Math.Min(iWidth, rc.Right); x++ )
 				{
-					double dX = ( x + 0.5 - rcBounds.Left - dRx ) / dRx, dY = ( y + 0.5 - rcBounds.Top - dRy ) / dRy;
+					double dX = ( x + 0.5 - rc.Left - dRx ) / dRx, dY = ( y + 0.5 - rc.Top - dRy ) / dRy;
 					if ( dX * dX + dY * dY <= 1 )
 						lstOffsets.Add(( y * iWidth + x ) * 3);
 				}

@@ -48,22 +48,22 @@ namespace Melbelor.ZAF.ImageProcessing
 		/// </summary>
 		public void ProcessImage( Bitmap bmpImage, ref int iCircles, List<Point> lstCenters, List<int> lstRadii )
 		{
-			Point[] arrEdges = FindEdges(bmpImage);
+			int[] arrEdges = FindEdges(bmpImage);
 			int w = m_iWidth;
 			int[] v = m_arrVotes;
 
 			// each edge pixel votes for the centres along its gradient, on both sides
 			Array.Clear(v, 0, v.Length);
-			foreach ( Point pt in arrEdges )
+			foreach ( int i in arrEdges )
 				for ( int s = -m_iMaxRadius; s <= m_iMaxRadius; s++ )
 				{
-					int x = (int)(pt.X + s * m_arrGx[ pt.Y * w + pt.X ] + 0.5f);
-					int y = (int)(pt.Y + s * m_arrGy[ pt.Y * w + pt.X ] + 0.5f);
+					int x = (int)(i % w + s * m_arrGx[ i ] + 0.5f);
+					int y = (int)(i / w + s * m_arrGy[ i ] + 0.5f);
 					if ( Math.Abs(s) >= m_iMinRadius && x >= 0 && y >= 0 && x < w && y < m_iHeight )
 						v[ y * w + x ]++;
 				}
 
-			// peaks must stand out from the average vote by what the smallest circle could bring
+			// a centre must beat the mean vote by half the smallest radius
 			int iMinVotes = m_iMinRadius / 2 + arrEdges.Length * 2 * ( m_iMaxRadius - m_iMinRadius ) / v.Length;
 			List<Point> lstPeaks = new List<Point>();
 			for ( int i = w + 1; i < v.Length - w - 1; i++ )
@@ -71,23 +71,23 @@ namespace Melbelor.ZAF.ImageProcessing
 					lstPeaks.Add(new Point(i % w, i / w));
 			lstPeaks.Sort(( a, b ) => v[ b.Y * w + b.X ].CompareTo(v[ a.Y * w + a.X ]));
 
-			// strongest centres first: the radius with most radial edge pixels per circumference, if enough and free
+			// strongest centres first; a circle is its radius with most radial edge pixels per circumference
 			int iFirst = lstCenters.Count;
-			int[] arrHistogram = new int[ m_iMaxRadius + 2 ];
+			int[] arrHistogram = new int[ 2 * m_iMaxRadius + 3 ];
 			foreach ( Point ptCenter in lstPeaks )
 			{
 				Func<int, bool> overlaps = r => Enumerable.Range(iFirst, lstCenters.Count - iFirst).Any(k => Math.Pow(lstCenters[ k ].X - ptCenter.X, 2) + Math.Pow(lstCenters[ k ].Y - ptCenter.Y, 2) < Math.Pow(0.9 * ( r + lstRadii[ k ] ), 2));
-				if ( overlaps(0) )
+				if ( overlaps(m_iMinRadius) )
 					continue;
 
 				Array.Clear(arrHistogram, 0, arrHistogram.Length);
-				foreach ( Point pt in arrEdges )
+				foreach ( int i in arrEdges )
 				{
-					int dx = pt.X - ptCenter.X, dy = pt.Y - ptCenter.Y;
+					int dx = i % w - ptCenter.X, dy = i / w - ptCenter.Y;
 					if ( Math.Abs(dx) > m_iMaxRadius + 1 || Math.Abs(dy) > m_iMaxRadius + 1 )
 						continue;
 					float d = (float)Math.Sqrt(dx * dx + dy * dy);
-					if ( d < m_iMaxRadius + 1.5f && Math.Abs(dx * m_arrGx[ pt.Y * w + pt.X ] + dy * m_arrGy[ pt.Y * w + pt.X ]) > 0.9f * d )
+					if ( Math.Abs(dx * m_arrGx[ i ] + dy * m_arrGy[ i ]) > 0.9f * d )
 						arrHistogram[ (int)(d + 0.5f) ]++;
 				}
 
@@ -107,10 +107,10 @@ namespace Melbelor.ZAF.ImageProcessing
 
 		#region Private Methods
 
-		// Sobel gradient; returns the pixels stronger than mean + 2 sd, with their gradients made unit length
-		private Point[] FindEdges( Bitmap bmpImage )
+		// Sobel gradient; returns the pixels stronger than mean + 1.5 sd, their gradients made unit length
+		private int[] FindEdges( Bitmap bmpImage )
 		{
-			BitmapData data = bmpImage.LockBits(new Rectangle(0, 0, m_iWidth, m_iHeight), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+			BitmapData data = bmpImage.LockBits(new Rectangle(Point.Empty, bmpImage.Size), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
 			byte[] arrBytes = new byte[ 4 * m_arrVotes.Length ];
 			Marshal.Copy(data.Scan0, arrBytes, 0, arrBytes.Length);
 			bmpImage.UnlockBits(data);
@@ -134,7 +134,7 @@ namespace Melbelor.ZAF.ImageProcessing
 			double dMean = dSum / n;
 			double dThreshold = dMean + 1.5 * Math.Sqrt(dSumSquares / n - dMean * dMean);
 
-			List<Point> lstEdges = new List<Point>();
+			List<int> lstEdges = new List<int>();
 			for ( int i = w + 1; i < g.Length - w - 1; i++ )
 			{
 				float fMagnitude = (float)Math.Sqrt(m_arrGx[ i ] * m_arrGx[ i ] + m_arrGy[ i ] * m_arrGy[ i ]);
@@ -142,7 +142,7 @@ namespace Melbelor.ZAF.ImageProcessing
 				{
 					m_arrGx[ i ] /= fMagnitude;
 					m_arrGy[ i ] /= fMagnitude;
-					lstEdges.Add(new Point(i % w, i / w));
+					lstEdges.Add(i);
 				}
 			}
 			return lstEdges.ToArray();
