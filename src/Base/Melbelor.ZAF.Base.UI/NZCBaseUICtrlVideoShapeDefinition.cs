@@ -254,18 +254,17 @@ namespace Melbelor.ZAF.Base.UI
 			m_source = source;
 			if ( source != null )
 				source.FrameArrived += m_source_FrameArrived;
-			else
-				SwapImage(null);
 		}
 
 		/// <summary>
-		/// Stops showing the frames of the current source
+		/// Stops showing the frames of the current source, and its last frame
 		/// </summary>
 		public void UnsubscribeFromVideoSource()
 		{
 			if ( m_source != null )
 				m_source.FrameArrived -= m_source_FrameArrived;
 			m_source = null;
+			SwapImage(null);
 		}
 
 		/// <summary>

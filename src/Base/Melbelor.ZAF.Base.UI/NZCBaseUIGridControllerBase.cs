@@ -26,6 +26,8 @@ namespace Melbelor.ZAF.Base.UI
 			Grid.RowHeadersVisible = false;
 			Grid.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
 			Grid.BackgroundColor = NZCBaseUIColors.GridDefaultCell;
+			// Mono does not repaint a row whose style changes: repaint the row of every value set
+			Grid.CellValueChanged += ( sender, e ) => Grid.InvalidateRow(e.RowIndex);
 			CreateColumns();
 			Experiment.EventMediator.Subscribe(OnApplicationEvent);
 		}

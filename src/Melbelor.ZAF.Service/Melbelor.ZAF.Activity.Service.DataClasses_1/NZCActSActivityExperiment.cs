@@ -214,11 +214,12 @@ namespace Melbelor.ZAF.Activity.Service.DataClasses_1
 		}
 
 		/// <summary>
-		/// Makes the trial after the active one active
+		/// Makes the trial after the active one active, where there is one
 		/// </summary>
 		public void SelectNextTrialForMeasurementType( MeasurementType measurementType )
 		{
-			SelectActiveActivityTrial(ActivityTrials[ ActivityTrials.IndexOf(m_activeTrial) + 1 ]);
+			if ( IsThereANextTrialForMeasurementType(measurementType) )
+				SelectActiveActivityTrial(ActivityTrials[ ActivityTrials.IndexOf(m_activeTrial) + 1 ]);
 		}
 
 		/// <summary>
