@@ -147,6 +147,8 @@ namespace Melbelor.ZAF.Tests
 			Assert.Equal(new[] { ApplicationEvent.ItemsRemoved, ApplicationEvent.SubjectsSwitched, ApplicationEvent.ActivityTrialSelected }, m_lstEvents.ToArray());
 			Assert.Equal("c.avi", Path.GetFileName(m_experiment.ActiveActivityTrial.VideoFilePath));
 			Assert.False(m_experiment.IsThereANextTrialForMeasurementType(MeasurementType.VideoAnalysis));
+			m_experiment.SelectNextTrialForMeasurementType(MeasurementType.VideoAnalysis);
+			Assert.Equal("c.avi", Path.GetFileName(m_experiment.ActiveActivityTrial.VideoFilePath));
 		}
 
 		[Fact]

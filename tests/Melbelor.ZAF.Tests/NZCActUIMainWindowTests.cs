@@ -40,7 +40,12 @@ namespace Melbelor.ZAF.Tests
 			m_window = new NZCActUIMainWindow(m_experiment);
 			m_module = m_window.Controls.OfType<NZCActUIModuleActivityMeasurements>().Single();
 			m_window.Show();
-			Pump(() => m_module.Controls.Find("ctrlVideoShapeDefinition", true).OfType<NZCBaseUICtrlVideoShapeDefinition>().Single().GetImageClone() != null);
+			WaitForFrame();
+		}
+
+		private void WaitForFrame()
+		{
+			Pump(() => Find<NZCBaseUICtrlVideoShapeDefinition>("ctrlVideoShapeDefinition").GetImageClone() != null);
 		}
 
 		public void Dispose()
@@ -158,6 +163,22 @@ namespace Melbelor.ZAF.Tests
 			Assert.Equal(new[] { true, false, false }, MeasurementsGrid.Rows.Cast<DataGridViewRow>().OrderBy(r => ( (NZCActSActivityMeasurement)r.Tag ).ShapeBounds.X)
 				.Select(r => int.Parse((string)r.Cells[ "BCColumn" ].Value) > 0));
 			Assert.Equal(Text.NZCTxtStrings.AcquisitionStatusAcquired, Find<DataGridView>("trialsDataGridView").Rows[ 0 ].Cells[ "StatusColumn" ].Value);
+		}
+
+		[Fact]
+		public void CancellingAcquireAllLeavesTheTrialsNotYetAcquired()
+		{
+			DetectEmbryos();
+			Find<Button>("btnNextTrial").PerformClick();
+			WaitForFrame();
+			DetectEmbryos();
+			Find<Button>("btnAcquireAll").PerformClick();
+			AllControls(Application.OpenForms.OfType<NZCBaseUIDlgActionProgress>().Single()).OfType<Button>().Single().PerformClick();
+			Pump(() => !m_window.IsAcquisitionStarted && !Application.OpenForms.OfType<NZCBaseUIDlgActionProgress>().Any());
+			DateTime end = DateTime.Now.AddSeconds(3);
+			Pump(() => DateTime.Now > end);
+			Assert.False(m_window.IsAcquisitionStarted);
+			Assert.Equal(AcquisitionStatus.NotAcquired, m_experiment.ActivityTrials[ 1 ].AcquisitionStatus);
 		}
 
 		[Fact]

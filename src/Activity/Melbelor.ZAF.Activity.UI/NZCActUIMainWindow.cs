@@ -101,16 +101,15 @@ namespace Melbelor.ZAF.Activity.UI
 					break;
 
 				case ApplicationEvent.ActionProgressCaptionUpdated:
-					m_dlgProgress.SetCaption(( (NZCBaseSEventHint<string>)hint ).Data);
+					m_dlgProgress?.SetCaption(( (NZCBaseSEventHint<string>)hint ).Data);
 					break;
 
 				case ApplicationEvent.ActionProgressProgressUpdated:
-					m_dlgProgress.SetProgress(( (NZCBaseSEventHint<int>)hint ).Data);
+					m_dlgProgress?.SetProgress(( (NZCBaseSEventHint<int>)hint ).Data);
 					break;
 
 				case ApplicationEvent.ActionProgressDialogClosed:
-					if ( m_dlgProgress != null )
-						m_dlgProgress.Close();
+					m_dlgProgress?.Close();
 					m_dlgProgress = null;
 					break;
 			}
