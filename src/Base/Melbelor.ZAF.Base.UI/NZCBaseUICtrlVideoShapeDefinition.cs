@@ -1,6 +1,7 @@
 using Melbelor.ZAF.Base.Service;
 using Melbelor.ZAF.Base.Service.DataClasses_1;
 using Melbelor.ZAF.Base.UI.DataClasses_1;
+using Melbelor.ZAF.Text;
 using Melbelor.ZAF.VideoSource;
 using System;
 using System.Collections.Generic;
@@ -114,19 +115,19 @@ namespace Melbelor.ZAF.Base.UI
 			m_pnlCanvas.MouseUp += m_pnlCanvas_MouseUp;
 			m_pnlCanvas.Resize += ( s, e ) => UpdateZoomPercentage();
 
-			m_btnColor = new ToolStripButton("Color", null, btnColor_Click);
+			m_btnColor = new ToolStripButton(NZCTxtStrings.Color, null, btnColor_Click);
 			m_lblZoom = new ToolStripLabel();
 			m_arrZoomItems = new ToolStripItem[] {
 				new ToolStripSeparator(),
-				new ToolStripButton("+", null, ( s, e ) => SetZoom(false, m_fZoom * m_fZoomStep)) { ToolTipText = "Zoom in" },
-				new ToolStripButton("-", null, ( s, e ) => SetZoom(false, m_fZoom / m_fZoomStep)) { ToolTipText = "Zoom out" },
-				new ToolStripButton("Fit", null, ( s, e ) => SetZoom(true, m_fZoom)) { ToolTipText = "Fit to window" },
+				new ToolStripButton("+", null, ( s, e ) => SetZoom(false, m_fZoom * m_fZoomStep)) { ToolTipText = NZCTxtStrings.ZoomIn },
+				new ToolStripButton("-", null, ( s, e ) => SetZoom(false, m_fZoom / m_fZoomStep)) { ToolTipText = NZCTxtStrings.ZoomOut },
+				new ToolStripButton(NZCTxtStrings.Fit, null, ( s, e ) => SetZoom(true, m_fZoom)) { ToolTipText = NZCTxtStrings.FitToWindow },
 				m_lblZoom };
 
 			m_toolStrip = new ToolStrip() { GripStyle = ToolStripGripStyle.Hidden };
 			m_toolStrip.Items.Add(new ToolStripSeparator());
 			m_toolStrip.Items.Add(m_btnColor);
-			m_toolStrip.Items.Add(new ToolStripButton("Duplicate", null, btnDuplicate_Click));
+			m_toolStrip.Items.Add(new ToolStripButton(NZCTxtStrings.Duplicate, null, btnDuplicate_Click));
 			m_toolStrip.Items.AddRange(m_arrZoomItems);
 
 			Controls.Add(m_pnlCanvas);

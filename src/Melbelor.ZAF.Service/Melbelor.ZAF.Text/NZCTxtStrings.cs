@@ -5,7 +5,6 @@ namespace Melbelor.ZAF.Text
 	/// </summary>
 	public static class NZCTxtStrings
 	{
-		public const string ApplicationName = "Zebrafish Activity";
 		public const string AcquisitionStatusAcquired = "Acquired";
 		public const string AcquisitionStatusNextAcquire = "Next: acquire";
 		public const string AcquisitionStatusNextDetect = "Next: detect embryos";
@@ -15,21 +14,26 @@ namespace Melbelor.ZAF.Text
 		public const string ActivityOnsetThreshold = "Activity onset threshold";
 		public const string ActivitySettings = "Activity Settings";
 		public const string AddSubjects = "Add Subjects";
+		public const string ApplicationName = "Zebrafish Activity";
 		public const string BurstActivityPercentage = "Burst activity (%)";
 		public const string BurstCount = "Burst count";
 		public const string BurstCountPerMinute = "Bursts per minute";
 		public const string Cancel = "Cancel";
 		public const string Chorion = "Chorion";
+		public const string Color = "Color";
 		public const string ContextMenuAddSubjects = "Add subjects...";
 		public const string ContextMenuEditVariableValues = "Edit variable values...";
 		public const string Description = "Description";
 		public const string DotDotDot = "...";
 		public const string DrawTemplateShapes = "Draw template shapes for the other subjects";
+		public const string Duplicate = "Duplicate";
 		public const string Duration = "Duration";
 		public const string DurationInSeconds = "Duration (s)";
+		public const string FilterVideoFiles = "Video files (*.avi;*.mp4;*.mov;*.mkv;*.wmv)|*.avi;*.mp4;*.mov;*.mkv;*.wmv|All files (*.*)|*.*";
+		public const string Fit = "Fit";
+		public const string FitToWindow = "Fit to window";
 		public const string FormatDeleteMeasurements = "Delete {0} measurement(s)";
 		public const string FormatDeleteSubjects = "Delete {0} subject(s)";
-		public const string FilterVideoFiles = "Video files (*.avi;*.mp4;*.mov;*.mkv;*.wmv)|*.avi;*.mp4;*.mov;*.mkv;*.wmv|All files (*.*)|*.*";
 		public const string Frame = "Frame";
 		public const string FrameRate = "Frame rate";
 		public const string InactivityDurationInSeconds = "Inactivity duration (s)";
@@ -52,5 +56,7 @@ namespace Melbelor.ZAF.Text
 		public const string ValueUndefined = "(undefined)";
 		public const string VariableValues = "Variable Values";
 		public const string VideoFile = "Video file";
+		public const string ZoomIn = "Zoom in";
+		public const string ZoomOut = "Zoom out";
 	}
 }
