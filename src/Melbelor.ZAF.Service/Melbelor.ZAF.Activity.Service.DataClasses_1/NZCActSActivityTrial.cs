@@ -76,11 +76,11 @@ namespace Melbelor.ZAF.Activity.Service.DataClasses_1
 		{
 			get
 			{
-				List<NZCActSActivityMeasurement> lstMeasurements = Subjects.SelectMany(s => s.Measurements).ToList();
 				if ( double.IsNaN(VideoFrameRate) )
 					return AcquisitionStatus.Undefined;
 				if ( Subjects.Count == 0 )
 					return AcquisitionStatus.NoSubjectsDefined;
+				List<NZCActSActivityMeasurement> lstMeasurements = Subjects.SelectMany(s => s.Measurements).ToList();
 				if ( lstMeasurements.Count == 0 )
 					return AcquisitionStatus.NoMeasurementsDefined;
 				if ( lstMeasurements.Any(m => m.AcquisitionStatus == MeasurementAcquisitionStatus.ErrorMissingFrames) )

@@ -82,8 +82,7 @@ namespace Melbelor.ZAF.Base.Service.DataClasses_1
 
 		private void OnRangeChanged()
 		{
-			if ( m_status != MeasurementAcquisitionStatus.Next )
-				m_status = MeasurementAcquisitionStatus.Next;
+			m_status = MeasurementAcquisitionStatus.Next;
 			SendMeasurementChanged();
 		}
 	}
