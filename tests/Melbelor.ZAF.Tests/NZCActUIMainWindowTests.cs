@@ -210,5 +210,18 @@ namespace Melbelor.ZAF.Tests
 			Assert.Equal("Control", MeasurementsGrid.Rows[ 2 ].Cells[ "TreatmentColumn" ].Value);
 			Assert.Equal("Drug, Control", Find<DataGridView>("trialsDataGridView").Rows[ 0 ].Cells[ "TreatmentColumn" ].Value);
 		}
+
+		[Fact]
+		public void RelinkingClearsTheMissingColourOfTheRelinkedVideoCell()
+		{
+			string strMoved = Path.Combine(m_strFolder, "moved");
+			Directory.CreateDirectory(strMoved);
+			File.Move(Path.Combine(m_strFolder, "b.avi"), Path.Combine(strMoved, "b.avi"));
+			m_module.SetVariableValueForSelectedSubjects(1, "Control"); // refills the trials grid
+			DataGridView grid = Find<DataGridView>("trialsDataGridView");
+			Assert.Equal(NZCBaseUIColors.MediaFileMissing, grid.Rows[ 1 ].Cells[ "VideoFileColumn" ].Style.BackColor);
+			m_experiment.UpdateMediaLocationForMeasurementType(MeasurementType.VideoAnalysis, strMoved);
+			Assert.NotEqual(NZCBaseUIColors.MediaFileMissing, grid.Rows[ 1 ].Cells[ "VideoFileColumn" ].Style.BackColor);
+		}
 	}
 }

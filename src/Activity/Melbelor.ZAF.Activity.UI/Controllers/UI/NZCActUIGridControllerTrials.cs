@@ -154,6 +154,7 @@ namespace Melbelor.ZAF.Activity.UI
 
                 case ApplicationEvent.ItemsAdded:
                 case ApplicationEvent.ItemsRemoved:
+                case ApplicationEvent.MissingMediaFileLocationUpdated:
                 case ApplicationEvent.MeasurementsAdded:
                 case ApplicationEvent.MeasurementsDeleted:
                 case ApplicationEvent.SubjectDependentVariableValuesChanged:
