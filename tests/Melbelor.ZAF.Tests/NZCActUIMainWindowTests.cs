@@ -182,6 +182,27 @@ namespace Melbelor.ZAF.Tests
 		}
 
 		[Fact]
+		public void ActivitySettingsOpenWithoutAcquiredMeasurementsAndWithoutTheVideo()
+		{
+			DetectEmbryos();
+			NZCActSActivityTrial trial = m_experiment.ActiveActivityTrial;
+			new NZCActUIDlgActivitySettings(m_window, trial).Dispose();
+
+			Find<Button>("btnAcquire").PerformClick();
+			Pump(() => !m_window.IsAcquisitionStarted);
+			File.Move(trial.VideoFilePath, Path.Combine(m_strFolder, "gone.avi"));
+			Find<Button>("btnNextTrial").PerformClick();
+			m_experiment.SelectActiveActivityTrial(trial);
+			Assert.Null(m_window.VideoFileSource);
+			using ( NZCActUIDlgActivitySettings dlg = new NZCActUIDlgActivitySettings(m_window, trial) )
+			{
+				Assert.Equal(3, AllControls(dlg).OfType<ComboBox>().Single().Items.Count);
+				Answer(DialogResult.Cancel);
+				dlg.ShowDialog();
+			}
+		}
+
+		[Fact]
 		public void DeletingTheSelectedMeasurementRemovesItAfterConfirmation()
 		{
 			DetectEmbryos();

@@ -23,9 +23,9 @@ namespace Melbelor.ZAF.Tests
 		}
 
 		/// <summary>
-		/// Runs the program on the file, answers its message boxes with OK and closes its window once shown; tells whether a message showed and Relink Videos did
+		/// Runs the program with the arguments, answers its message boxes with OK and closes its window once shown; tells whether a message showed and Relink Videos did
 		/// </summary>
-		private Tuple<bool, bool> Run( string strFile )
+		private Tuple<bool, bool> Run( params string[] args )
 		{
 			bool bWarned = false, bRelinkShown = false;
 			Timer timer = new Timer() { Interval = 100 };
@@ -47,13 +47,15 @@ namespace Melbelor.ZAF.Tests
 				}
 			};
 			timer.Start();
-			Program.Main(new[] { strFile });
+			Program.Main(args);
+			timer.Stop();
 			return new Tuple<bool, bool>(bWarned, bRelinkShown);
 		}
 
 		[Fact]
 		public void StartCreatesOrOpensTheExperimentWarnsOfMissingVideosAndSavesOnClose()
 		{
+			Assert.Equal(new Tuple<bool, bool>(true, false), Run());
 			string strFile = Path.Combine(m_strFolder, "e.xml");
 			Assert.Equal(new Tuple<bool, bool>(false, false), Run(strFile));
 			NZCActSActivityExperiment experiment = NZCActSActivityExperiment.Open(strFile);

@@ -62,7 +62,8 @@ namespace Melbelor.ZAF.Activity.UI
 			m_cboMeasurement.SelectedIndexChanged += cboMeasurement_SelectedIndexChanged;
 			m_trbFrame.Scroll += trbFrame_Scroll;
 			RecalculateMeasurements(null, null);
-			m_cboMeasurement.SelectedIndex = 0;
+			if ( m_lstMeasurements.Count > 0 )
+				m_cboMeasurement.SelectedIndex = 0;
 		}
 
 		/// <summary>
@@ -120,14 +121,14 @@ namespace Melbelor.ZAF.Activity.UI
 			m_paintCallback.SetMeasurement(measurement);
 			m_chartControl.Charts[ 0 ].LineValues = measurement.ActivityValues;
 			m_trbFrame.SetRange((int)measurement.StartFrame, (int)measurement.StopFrame);
-			m_trbFrame.Value = (int)Math.Max(measurement.StartFrame, Math.Min(measurement.StopFrame, m_videoFileSource.CurrentFrame));
+			m_trbFrame.Value = (int)Math.Max(measurement.StartFrame, Math.Min(measurement.StopFrame, m_videoFileSource?.CurrentFrame ?? measurement.StartFrame));
 			trbFrame_Scroll(null, null);
 			m_chartControl.Invalidate();
 		}
 
 		private void trbFrame_Scroll( object sender, EventArgs e )
 		{
-			m_videoFileSource.MoveToFrame(m_trbFrame.Value);
+			m_videoFileSource?.MoveToFrame(m_trbFrame.Value);
 		}
 
 		#endregion Event Handlers

@@ -14,6 +14,7 @@ namespace Melbelor.ZAF.Text
 		public const string MeasurementStartAfterStop = "The start of a measurement must come before its stop.";
 		public const string MeasurementStopBeforeStart = "The stop of a measurement must come after its start.";
 		public const string MissingVideoFiles = "Some videos of this experiment are missing. Use 'Relink Videos...' to tell where they are now.";
+		public const string NoExperimentFile = "Start the program with the experiment file as argument: it is opened, or created when it does not exist.";
 		public const string SelectMissingActivityVideosFolder = "Select the folder that holds the missing videos.";
 		public const string VideoErrorMissingFramesMultipleVideos = "Some videos could not deliver all frames; their measurements are marked as video errors.";
 		public const string VideoErrorMissingFramesSingleVideo = "The video could not deliver all frames; its measurements are marked as video errors.";

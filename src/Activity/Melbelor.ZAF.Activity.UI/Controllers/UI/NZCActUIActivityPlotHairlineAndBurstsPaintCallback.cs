@@ -30,14 +30,15 @@ namespace Melbelor.ZAF.Activity.UI
         /// Create the painting callback object and pass it the chart control and the video source.
         /// </summary>
         /// <param name="chartControl">The chart control to paint to.</param>
-        /// <param name="videoFileSource">The video source that is being played.</param>
+        /// <param name="videoFileSource">The video source that is being played; null when the video is missing.</param>
         public NZCActUIActivityPlotHairlineAndBurstsPaintCallback(NChartControl chartControl, NZCVsrcSVideoFileSource videoFileSource)
         {
             m_chartControl = chartControl;
             m_chart        = m_chartControl.Charts[0];
 
             m_videoFileSource = videoFileSource;
-            m_videoFileSource.FrameArrived += new FrameEventHandler(videoFileSource_FrameArrived);
+            if (m_videoFileSource != null)
+                m_videoFileSource.FrameArrived += new FrameEventHandler(videoFileSource_FrameArrived);
             
             m_hairLineStrokeStyle          = new NStrokeStyle(Color.Red);
         }
@@ -89,7 +90,8 @@ namespace Melbelor.ZAF.Activity.UI
             // Do not do anything while there is no measurement set.
             if (m_measurement != null)
             {
-                long currentFrame = m_videoFileSource.CurrentFrame;
+                // Without a video there is no current frame, and so no hairline.
+                long currentFrame = m_videoFileSource != null ? m_videoFileSource.CurrentFrame : -1;
                 // Calculate the hairline position in the chart.
                 NPointF hairlinePoint = new NPointF();
                 NScale2DToViewTransformation scaleTransformation = new NScale2DToViewTransformation(m_chartControl.View.Context, m_chart, 2, 0);

@@ -399,6 +399,7 @@ namespace Melbelor.ZAF.Activity.UI
                     this.Experiment.SelectActiveActivityTrial(firstTrialAdded);
                 }
             }
+            dlg.Dispose();
         }
 
         /// <summary>

@@ -64,6 +64,11 @@ namespace Melbelor.ZAF.Activity.UI
 		private NZCBaseSShapeBase m_shapeCreated;
 
 		/// <summary>
+		/// The subjects menu shown for the last shape created, disposed when the next one is shown
+		/// </summary>
+		private ContextMenuStrip m_subjectsContextMenu;
+
+		/// <summary>
 		/// Delegate for ProcessorFinished event handler
 		/// </summary>
 		private delegate void ProcessorFinishedCallback();
@@ -750,7 +755,10 @@ namespace Melbelor.ZAF.Activity.UI
 			// Display context menu
 			if ( Experiment.ActiveActivityTrial.Subjects.Count > 0 )
 			{
-				ContextMenuStrip subjectsContexMenu = new ContextMenuStrip();
+				// the menu shown for the previous shape has closed by now
+				if ( m_subjectsContextMenu != null )
+					m_subjectsContextMenu.Dispose();
+				ContextMenuStrip subjectsContexMenu = m_subjectsContextMenu = new ContextMenuStrip();
 				foreach ( NZCActSActivitySubject subject in Experiment.ActiveActivityTrial.Subjects )
 					subjectsContexMenu.Items.Add(subject.Name).Tag = subject;
 
@@ -942,9 +950,11 @@ namespace Melbelor.ZAF.Activity.UI
 
 		private void AddShapeToSubject( NZCBaseSShapeBase shape, NZCActSActivitySubject subject )
 		{
+			Bitmap bmpImage = ctrlVideoShapeDefinition.GetImageClone();
 			NZCActSActivityMeasurement measurement = subject.AddMeasurement(
 				Convert.ToInt32(MainInterface.VideoFileSource.CurrentFrame), Convert.ToInt32(MainInterface.VideoFileSource.DurationInFrames - 1),
-				shape.ShapeType, shape.ShapePoints, shape.ShapeBounds, NZCIPUtils.ResizeBitmap(ctrlVideoShapeDefinition.GetImageClone(), 125));
+				shape.ShapeType, shape.ShapePoints, shape.ShapeBounds, NZCIPUtils.ResizeBitmap(bmpImage, 125));
+			bmpImage.Dispose();
 
 			shape.Label = measurement.Label;
 			shape.Tag = measurement;
