@@ -34,7 +34,7 @@ namespace Melbelor.ZAF.Activity.UI
 		private NZCActUIGridControllerMeasurements m_measurementsGridController;
 
 		/// <summary>
-		/// Used to process measurements to see if a detected peak takes place during a pre-defined 'Actvity' shape
+		/// Used to process measurements to see if a detected peak takes place during a pre-defined 'Activity' shape
 		/// </summary>
 		private NZCActSActivityMeasurementProcessor m_processor;
 
@@ -143,7 +143,7 @@ namespace Melbelor.ZAF.Activity.UI
 			{
 				if ( Experiment.ActivityTrials.Count > 0 )
 				{
-					bool bSelect = Experiment.SelectActiveActivityTrial(Experiment.ActivityTrials[ 0 ]);
+					Experiment.SelectActiveActivityTrial(Experiment.ActivityTrials[ 0 ]);
 				}
 			}
 			else
@@ -365,12 +365,12 @@ namespace Melbelor.ZAF.Activity.UI
 			OnAcquireAll();
 		}	
 
-		private void btnActivityThreshold_Click( object sender, EventArgs e )
+		private void btnActivitySettings_Click( object sender, EventArgs e )
 		{
-			OnActivityThreshold();
+			OnActivitySettings();
 		}
 
-		private void OnActivityThreshold()
+		private void OnActivitySettings()
 		{
 			NZCActUIDlgActivitySettings dlg = new NZCActUIDlgActivitySettings(MainInterface, Experiment.ActiveActivityTrial);
 			if ( dlg.ShowDialog() == DialogResult.OK )
@@ -758,16 +758,16 @@ namespace Melbelor.ZAF.Activity.UI
 				// the menu shown for the previous shape has closed by now
 				if ( m_subjectsContextMenu != null )
 					m_subjectsContextMenu.Dispose();
-				ContextMenuStrip subjectsContexMenu = m_subjectsContextMenu = new ContextMenuStrip();
+				m_subjectsContextMenu = new ContextMenuStrip();
 				foreach ( NZCActSActivitySubject subject in Experiment.ActiveActivityTrial.Subjects )
-					subjectsContexMenu.Items.Add(subject.Name).Tag = subject;
+					m_subjectsContextMenu.Items.Add(subject.Name).Tag = subject;
 
-				subjectsContexMenu.Items.Add("-");
-				subjectsContexMenu.Items.Add(NZCTxtStrings.ContextMenuAddSubjects, null, (EventHandler)contextMenu_AddSubject);
+				m_subjectsContextMenu.Items.Add("-");
+				m_subjectsContextMenu.Items.Add(NZCTxtStrings.ContextMenuAddSubjects, null, (EventHandler)contextMenu_AddSubject);
 
-				subjectsContexMenu.ItemClicked += new ToolStripItemClickedEventHandler(contextMenu_ItemClicked);
-				subjectsContexMenu.Closing += new ToolStripDropDownClosingEventHandler(contextMenu_Closing);
-				subjectsContexMenu.Show(Cursor.Position);
+				m_subjectsContextMenu.ItemClicked += new ToolStripItemClickedEventHandler(contextMenu_ItemClicked);
+				m_subjectsContextMenu.Closing += new ToolStripDropDownClosingEventHandler(contextMenu_Closing);
+				m_subjectsContextMenu.Show(Cursor.Position);
 			}
 			else
 			{
@@ -856,14 +856,14 @@ namespace Melbelor.ZAF.Activity.UI
 
 		private void splitContainer1_SplitterMoved( object sender, SplitterEventArgs e )
 		{
-			// When splitter is moved, update zoom percentage roaring display if shape definition control 
+			// When splitter is moved, update zoom percentage display of shape definition control 
 			// because panel actual width is now different
 			ctrlVideoShapeDefinition.UpdateZoomPercentage();
 		}
 
 		private void splitContainer2_SplitterMoved( object sender, SplitterEventArgs e )
 		{
-			// When splitter is moved, update zoom percentage roaring display if shape definition control 
+			// When splitter is moved, update zoom percentage display of shape definition control 
 			// because panel actual width is now different
 			ctrlVideoShapeDefinition.UpdateZoomPercentage();
 		}
@@ -996,26 +996,25 @@ namespace Melbelor.ZAF.Activity.UI
 					Point point = new Point(20, 20);
 					for ( int i = 1; i < dlgAddSubjects.NrOfSubjects; i++ )
 					{
-						// Get next new subject and clone the shape.
-						firstNewSubject = lstNewSubjects[i];
-						NZCBaseSShapeBase newMeasurment = m_shapeCreated.Clone();
+						// Clone the shape for the next new subject.
+						NZCBaseSShapeBase newShape = m_shapeCreated.Clone();
 
 						// Update The point of the shape object. Start at top left corner.
-						if ( ( point.X + newMeasurment.ShapeBounds.Width ) > Experiment.ActiveActivityTrial.VideoWidth )
+						if ( ( point.X + newShape.ShapeBounds.Width ) > Experiment.ActiveActivityTrial.VideoWidth )
 						{
 							point.X = 20;
-							point.Y += newMeasurment.ShapeBounds.Height + 20;
+							point.Y += newShape.ShapeBounds.Height + 20;
 						}
 
-						// Add offset based on inital shape location
-						Point location = newMeasurment.ShapeBounds.Location;
-						newMeasurment.ApplyOffset(new Size(point.X - location.X, point.Y - location.Y));
+						// Add offset based on initial shape location
+						Point location = newShape.ShapeBounds.Location;
+						newShape.ApplyOffset(new Size(point.X - location.X, point.Y - location.Y));
 
 						// Add the new measurement.
-						AddShapeToSubject(newMeasurment, firstNewSubject);
+						AddShapeToSubject(newShape, lstNewSubjects[i]);
 
 						// Add empty space between shapes
-						point.X += newMeasurment.ShapeBounds.Width + 20;
+						point.X += newShape.ShapeBounds.Width + 20;
 					}
 				}
 
@@ -1236,7 +1235,7 @@ namespace Melbelor.ZAF.Activity.UI
 			this.btnActivitySettings.TabIndex = 3;
 			this.btnActivitySettings.Text = "Activity Settings...";
 			this.btnActivitySettings.UseVisualStyleBackColor = true;
-			this.btnActivitySettings.Click += new System.EventHandler(this.btnActivityThreshold_Click);
+			this.btnActivitySettings.Click += new System.EventHandler(this.btnActivitySettings_Click);
 			// 
 			// btnAcquireAll
 			// 
