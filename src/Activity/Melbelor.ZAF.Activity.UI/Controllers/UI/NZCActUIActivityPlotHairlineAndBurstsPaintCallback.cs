@@ -71,7 +71,7 @@ namespace Melbelor.ZAF.Activity.UI
 
         #region INPaintCallback Members
         /// <summary>
-        /// Implemented to comply with the NPaintCallback interface. It is not used.
+        /// Implemented to comply with the INPaintCallback interface. It is not used.
         /// </summary>
         /// <param name="panel">Ignored.</param>
         /// <param name="eventArgs">Ignored.</param>

@@ -126,12 +126,12 @@ namespace Melbelor.ZAF.Activity.UI
         /// </summary>
         /// <param name="dataGridView">The data grid view.</param>
         /// <param name="mainInterface">The main interface.</param>
-        /// <param name="measurementAndShapeSelectionInterface">The selection interface.</param>
+        /// <param name="subjectAndMeasurementSelectionInterface">The selection interface.</param>
         public NZCActUIGridControllerMeasurements(DataGridView dataGridView, NZIBaseUIMainInterface mainInterface,
-            NZIBaseUISubjectAndMeasurementSelectionInterface measurementAndShapeSelectionInterface) :
+            NZIBaseUISubjectAndMeasurementSelectionInterface subjectAndMeasurementSelectionInterface) :
             base(dataGridView, mainInterface, null, null)
         {
-            m_subjectAndMeasurementSelectionInterface = measurementAndShapeSelectionInterface;
+            m_subjectAndMeasurementSelectionInterface = subjectAndMeasurementSelectionInterface;
 
             m_mapRowIndexToSubject = new Dictionary<int, NZCActSActivitySubject>();
             m_mapMeasurementToRowIndex = new Dictionary<NZCActSActivityMeasurement, int>();

@@ -102,7 +102,7 @@ namespace Melbelor.ZAF.Activity.UI
             m_mapTrialToRowIndex.Clear();            
             Grid.Rows.Clear();
             
-            foreach (NZCActSActivityTrial trial in (Experiment as NZCActSActivityExperiment).ActivityTrials)
+            foreach (NZCActSActivityTrial trial in Experiment.ActivityTrials)
             {
                 AddTrialToGrid(trial);
             }
@@ -170,7 +170,7 @@ namespace Melbelor.ZAF.Activity.UI
                 case ApplicationEvent.NZEventTrialAcquisitionStatusChanged:
                 {
                     NZCBaseSEventHint<NZCBaseSSubjectBase> subjectHint = hint as NZCBaseSEventHint<NZCBaseSSubjectBase>;
-                    if (!(hint is NZCBaseSEventHint<NZCBaseSSubjectBase>))
+                    if (subjectHint == null)
                         throw new ArgumentException("Invalid hint");
                     NZCActSActivityTrial trial = (subjectHint.Data as NZCActSActivitySubject).Trial;
                     
@@ -184,7 +184,7 @@ namespace Melbelor.ZAF.Activity.UI
                 case ApplicationEvent.MeasurementChanged:
                 {
                     NZCBaseSEventHint<NZCBaseSMeasurementBase> measurementHint = hint as NZCBaseSEventHint<NZCBaseSMeasurementBase>;
-                    if (!(hint is NZCBaseSEventHint<NZCBaseSMeasurementBase>))
+                    if (measurementHint == null)
                         throw new ArgumentException("Invalid hint");
                     NZCActSActivityTrial trial = (measurementHint.Data as NZCActSActivityMeasurement).Subject.Trial;
 
@@ -248,7 +248,7 @@ namespace Melbelor.ZAF.Activity.UI
 
             SetAcquisitionStatusValue(trial);
             SetCellDoubleValue(Grid.Rows[rowIndex].Cells[m_strFrameRateColumnName], trial.VideoFrameRate);
-            SetCellDoubleValue(Grid.Rows[rowIndex].Cells[m_strDurationColumnName], !double.IsNaN(trial.VideoFrameRate) ? (double)(trial.VideoDurationInFrames / trial.VideoFrameRate) : double.NaN );            
+            SetCellDoubleValue(Grid.Rows[rowIndex].Cells[m_strDurationColumnName], !double.IsNaN(trial.VideoFrameRate) ? trial.VideoDurationInFrames / trial.VideoFrameRate : double.NaN );            
             Grid.Rows[rowIndex].Cells[m_strDescriptionColumnName].Value = trial.Description;
 
             SetIVValues(trial);
@@ -327,11 +327,11 @@ namespace Melbelor.ZAF.Activity.UI
         /// </summary>
         private void SetActiveTrialCheck()
         {
-            if ((Experiment as NZCActSActivityExperiment).HasActiveActivityTrial == true)
+            if (Experiment.HasActiveActivityTrial)
             {
                 Grid.ClearSelection();
 
-                int activeRowIndex = m_mapTrialToRowIndex[(Experiment as NZCActSActivityExperiment).ActiveActivityTrial];
+                int activeRowIndex = m_mapTrialToRowIndex[Experiment.ActiveActivityTrial];
                 foreach (DataGridViewRow row in Grid.Rows)
                 {
                     // The row of the active trial gets the active trial color, all other rows get the default colors.
@@ -359,7 +359,7 @@ namespace Melbelor.ZAF.Activity.UI
         /// It opens the file open dialog and allows multiselect.<br />
         /// It sets the filter string.
         /// The first trial added is selected as the active trial.
-        /// This method is called in response to a click on the 'Load...' button.
+        /// This method is called in response to a click on the 'Add Videos...' button.
         /// </summary>
         private void OnAddVideos()
         {
@@ -382,7 +382,7 @@ namespace Melbelor.ZAF.Activity.UI
 
                 foreach (string fileName in dlg.FileNames)
                 {
-                    NZCActSActivityTrial actTrial = (Experiment as NZCActSActivityExperiment).AddActivityTrial(fileName);
+                    NZCActSActivityTrial actTrial = Experiment.AddActivityTrial(fileName);
                     if (firstTrialAdded == null)
                     {
                         firstTrialAdded = actTrial;
@@ -406,7 +406,7 @@ namespace Melbelor.ZAF.Activity.UI
         /// Implements the logic for removing videos.<br />
         /// Gets the list of selected rows.<br />
         /// Removes all selected trials from the experiment after confirmation.<br />
-        /// This method is called in response to a click on the 'Remove' button.
+        /// This method is called in response to a click on the 'Remove Videos' button.
         /// </summary>
         private void OnRemoveVideos()
         {
@@ -431,7 +431,7 @@ namespace Melbelor.ZAF.Activity.UI
 
             if (answer == DialogResult.Yes)
 		   {
-                (Experiment as NZCActSActivityExperiment).RemoveActivityTrials(selectedTrials);
+                Experiment.RemoveActivityTrials(selectedTrials);
 		   }
         }
         
@@ -471,7 +471,7 @@ namespace Melbelor.ZAF.Activity.UI
             {
                 NZCActSActivityTrial trial = this.Grid.Rows[e.RowIndex].Tag as NZCActSActivityTrial;
                
-                (Experiment as NZCActSActivityExperiment).SelectActiveActivityTrial(trial);
+                Experiment.SelectActiveActivityTrial(trial);
             }
         }
 
