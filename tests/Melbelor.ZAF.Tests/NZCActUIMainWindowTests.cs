@@ -16,7 +16,7 @@ using Xunit;
 namespace Melbelor.ZAF.Tests
 {
 	/// <summary>
-	/// Runs the jobs through the main window and its module, on two videos of three embryos (rings), one of which moves
+	/// Runs what a user does through the main window and its module, on two videos of three embryos (rings), one of which moves
 	/// </summary>
 	public class NZCActUIMainWindowTests : IDisposable
 	{
